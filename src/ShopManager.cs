@@ -212,9 +212,9 @@ public class ShopManager : MonoBehaviour {
             this._canvasTransform.Find("CharacterRestriction/StarsRequired").GetComponent<Text>().text = this._characterStarsRequired[this._currentCharacterID].ToString();
             // The theme button shows the coin price and is enabled only when coins are at least
             // that price, so BuyTheme is reached only with enough coins.
-            this._canvasTransform.Find("ThemeRestriction/BuyButton/btn/Text").GetComponent<Text>().text = this._characterCoinsRequired[this._currentCharacterID].ToString();
-            this._canvasTransform.Find("ThemeRestriction/BuyButton/btn/Text").GetComponent<Text>().color = PlayerPrefs.GetInt("CoinsCount") >= this._characterCoinsRequired[this._currentCharacterID] ? Color.white : Color.red;
-            this._canvasTransform.Find("ThemeRestriction/BuyButton/btn").GetComponent<Button>().interactable = PlayerPrefs.GetInt("CoinsCount") >= this._characterCoinsRequired[this._currentCharacterID];
+            this._canvasTransform.Find("CharacterRestriction/BuyButton/btn/Text").GetComponent<Text>().text = this._characterCoinsRequired[this._currentCharacterID].ToString();
+            this._canvasTransform.Find("CharacterRestriction/BuyButton/btn/Text").GetComponent<Text>().color = PlayerPrefs.GetInt("CoinsCount") >= this._characterCoinsRequired[this._currentCharacterID] ? Color.white : Color.red;
+            this._canvasTransform.Find("CharacterRestriction/BuyButton/btn").GetComponent<Button>().interactable = PlayerPrefs.GetInt("CoinsCount") >= this._characterCoinsRequired[this._currentCharacterID];
         }
         else {
             this._canvasTransform.Find("RaycastBlockerCharacter").gameObject.SetActive(false);
@@ -259,9 +259,9 @@ public class ShopManager : MonoBehaviour {
             this._canvasTransform.Find("RaycastBlockerCharacter").gameObject.SetActive(true);
             this._canvasTransform.Find("CharacterRestriction").gameObject.SetActive(true);
             this._canvasTransform.Find("CharacterRestriction/StarsRequired").GetComponent<Text>().text = this._characterStarsRequired[this._currentCharacterID].ToString();
-            this._canvasTransform.Find("ThemeRestriction/BuyButton/btn/Text").GetComponent<Text>().text = this._characterCoinsRequired[this._currentCharacterID].ToString();
-            this._canvasTransform.Find("ThemeRestriction/BuyButton/btn/Text").GetComponent<Text>().color = PlayerPrefs.GetInt("CoinsCount") >= this._characterCoinsRequired[this._currentCharacterID] ? Color.white : Color.red;
-            this._canvasTransform.Find("ThemeRestriction/BuyButton/btn").GetComponent<Button>().interactable = PlayerPrefs.GetInt("CoinsCount") >= this._characterCoinsRequired[this._currentCharacterID];
+            this._canvasTransform.Find("CharacterRestriction/BuyButton/btn/Text").GetComponent<Text>().text = this._characterCoinsRequired[this._currentCharacterID].ToString();
+            this._canvasTransform.Find("CharacterRestriction/BuyButton/btn/Text").GetComponent<Text>().color = PlayerPrefs.GetInt("CoinsCount") >= this._characterCoinsRequired[this._currentCharacterID] ? Color.white : Color.red;
+            this._canvasTransform.Find("CharacterRestriction/BuyButton/btn").GetComponent<Button>().interactable = PlayerPrefs.GetInt("CoinsCount") >= this._characterCoinsRequired[this._currentCharacterID];
         }else {
             this._canvasTransform.Find("RaycastBlockerCharacter").gameObject.SetActive(false);
             this._canvasTransform.Find("CharacterRestriction").gameObject.SetActive(false);
@@ -313,8 +313,8 @@ public class ShopManager : MonoBehaviour {
         PlayerPrefs.SetInt("Theme_" + this._characterTheme[this._currentCharacterID] + "_Opened", 1);
         PlayerPrefs.SetInt("CoinsCount", PlayerPrefs.GetInt("CoinsCount") - this._characterCoinsRequired[this._currentCharacterID]);
 
-        this._canvasTransform.Find("RaycastBlockerTheme").GetComponent<Image>().DOFade(0, 0.4f);
-        this._canvasTransform.Find("ThemeRestriction").gameObject.SetActive(false);
+        this._canvasTransform.Find("RaycastBlockerCharacter").gameObject.SetActive(false);
+        this._canvasTransform.Find("CharacterRestriction").gameObject.SetActive(false);
 
         this._canvasTransform.Find("Coins/Insert/amount").GetComponent<Text>().text = PlayerPrefs.GetInt("CoinsCount").ToString();
         // Two loops with Yoyo flash the amount red and back to its starting colour.
@@ -457,8 +457,10 @@ public class ShopManager : MonoBehaviour {
 
     //Buy or choose item
     public void BuyItem(bool isCharacter, int itemID) {
+        int price = isCharacter ? this._charactersPrice[itemID] : this._tricksPrice[itemID];
+        bool isBought = PlayerPrefs.GetInt((isCharacter ? "Character " : "Trick ") + itemID) == 1;
         //If it's not enough coins
-        if(PlayerPrefs.GetInt("CoinsCount") - this._charactersPrice[this._currentCharacterID] < 0) {
+        if(!isBought && PlayerPrefs.GetInt("CoinsCount") - price < 0) {
             this._audioSource.PlayOneShot(this._clips[3]);
             return;
         }
@@ -488,13 +490,12 @@ public class ShopManager : MonoBehaviour {
         }
 
         //If it's chosen not second time
-        if(PlayerPrefs.GetInt("Trick " + itemID) == 1) return;
+        if(isBought) return;
         
+        PlayerPrefs.SetInt("CoinsCount", PlayerPrefs.GetInt("CoinsCount") - price);
         this._audioSource.PlayOneShot(this._clips[2]);
         this._canvasTransform.Find("Coins/Insert/amount").GetComponent<Text>().DOColor(Color.green, 0.5f).SetLoops(2, LoopType.Yoyo);
-        // Only the displayed text changes here; the stored CoinsCount is not written in this
-        // method.
-        this._canvasTransform.Find("Coins/Insert/amount").GetComponent<Text>().text = (PlayerPrefs.GetInt("CoinsCount") - this._charactersPrice[this._currentCharacterID]).ToString();
+        this._canvasTransform.Find("Coins/Insert/amount").GetComponent<Text>().text = PlayerPrefs.GetInt("CoinsCount").ToString();
     }
 
     //Scene transition

@@ -127,8 +127,7 @@ public class TutorialController : MonoBehaviour
         }
         //End
         Time.timeScale = 1f; 
-        // At normal speed physics is left on a 0.01 s step.
-        Time.fixedDeltaTime = 0.01f * Time.timeScale;
+        Time.fixedDeltaTime = 0.02f * Time.timeScale;
     }
 
     private IEnumerator WaitForPlayerAttempts()
