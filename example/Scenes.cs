@@ -19,6 +19,11 @@ public static class Scenes
 
     public static void Register()
     {
+        StandInStore.Prices["1000coins"] = 0.99m;
+        StandInStore.Prices["2000coins"] = 1.99m;
+        StandInStore.Prices["5000coins"] = 3.99m;
+        StandInStore.Prices["10000coins"] = 6.99m;
+        StandInStore.Prices["50000coins"] = 19.99m;
         Add("MainMenu", MainMenu);
         Add("ShopMenu", ShopMenu);
         Add("StoreMenu", StoreMenu);
@@ -158,11 +163,6 @@ public static class Scenes
 
     static void StoreMenu()
     {
-        StandInStore.Prices["1000coins"] = 0.99m;
-        StandInStore.Prices["2000coins"] = 1.99m;
-        StandInStore.Prices["5000coins"] = 3.99m;
-        StandInStore.Prices["10000coins"] = 6.99m;
-        StandInStore.Prices["50000coins"] = 19.99m;
         Add<PurchaserManager>("Store");
         Add<StoreManager>("Store");
         Texts("Canvas/Coins/Insert/amount");
@@ -179,6 +179,7 @@ public static class Scenes
     {
         var game = Add<GameManager>("GameManager");
         Add<AudioSource>("GameManager");
+        game._tricks = new List<int>();
         game._clips = Assets<AudioClip>("coins", "star", "load", "pause", "complete", "star 1", "star 3", "count", "counted", "button");
 
         GameObject camera = Obj("Main Camera");

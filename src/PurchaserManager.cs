@@ -141,23 +141,23 @@ public class PurchaserManager : MonoBehaviour, IStoreListener
     {
         if (String.Equals(args.purchasedProduct.definition.id, coins1000, StringComparison.Ordinal))
         {
-            GetComponent<StoreManager>().GiveItem(0);
+            Instance.GetComponent<StoreManager>().GiveItem(0);
         }
         else if (String.Equals(args.purchasedProduct.definition.id, coins2000, StringComparison.Ordinal))
         {
-            GetComponent<StoreManager>().GiveItem(1);
+            Instance.GetComponent<StoreManager>().GiveItem(1);
         }
         else if (String.Equals(args.purchasedProduct.definition.id, coins5000, StringComparison.Ordinal))
         {
-            GetComponent<StoreManager>().GiveItem(2);
+            Instance.GetComponent<StoreManager>().GiveItem(2);
         }
         else if (String.Equals(args.purchasedProduct.definition.id, coins10000, StringComparison.Ordinal))
         {
-            GetComponent<StoreManager>().GiveItem(3);
+            Instance.GetComponent<StoreManager>().GiveItem(3);
         }
         else if (String.Equals(args.purchasedProduct.definition.id, coins50000, StringComparison.Ordinal))
         {
-            GetComponent<StoreManager>().GiveItem(4);
+            Instance.GetComponent<StoreManager>().GiveItem(4);
         }
         else
         {

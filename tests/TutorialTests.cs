@@ -1,0 +1,71 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class TutorialTests : GameTest
+{
+    public TutorialTests() => GameManager._themeName = "Samurai";
+
+    static PlayerControllerScript Player => Get<PlayerControllerScript>("CharacterRoot/Character");
+    static string Hint => Text("Canvas/TutorialText/Text");
+    static void Tap() => Do("press 640 300", "release 640 300");
+
+    [Fact]
+    public void TutorialHintsSlowMotionAndTheJumpHelperOffer()
+    {
+        Load("Samurai_0", 0.5f);
+        Assert.Equal("Jump from platform to platform", Hint);
+        Assert.False(Player._isUnderControl);
+        foreach (string hint in new[] { "Touch the screen and hold", "Drag away to aim", "The longer the swipe, the higher the jump", "Release to jump!" })
+        {
+            Tap();
+            Assert.Equal(hint, Hint);
+        }
+        Tap();
+        Assert.True(Player._isUnderControl);
+
+        Do("press 640 300", "drag 500 300", "release 500 300", "move PuppetMaster/Hips 3 4 0", "wait 1");
+        Assert.Equal(0f, Time.timeScale);
+        Assert.Equal("Hold the left or right side to flip", Hint);
+        Assert.True(Player._isUnderControl);
+        Tap();
+        Do("wait 1");
+        Assert.Equal(1f, Time.timeScale);
+        Assert.Equal(0.02f, Time.fixedDeltaTime, 5);
+
+        Do("move PuppetMaster/Hips 6 1 0", "wait 0.05", "hit CharacterRoot/Character Level/JumpPlaces/1/Landing", "wait 0.1");
+        Assert.True(Active("Canvas/HelperWindow"));
+        Assert.True(Active("Canvas/HelperRaycastBlocker"));
+        Assert.False(Player._isUnderControl);
+        Do("call TutorialController.SetJumpHelper 1");
+        Assert.Equal(1, PlayerPrefs.GetInt("JumpHelper"));
+        Assert.True(Player._isHelperActive);
+        Assert.True(Player._isUnderControl);
+        Assert.False(Active("Canvas/HelperWindow"));
+    }
+
+    [Fact]
+    public void HelperIsOfferedOnTheFourthDeathOnTheFirstPlaceAndNoSavesItOff()
+    {
+        Load("Samurai_0", 1);
+        for (int death = 1; death <= 4; death++)
+        {
+            Assert.False(Active("Canvas/HelperWindow"));
+            Do("call PlayerControllerScript._isDead true", "wait 0.1", "call PlayerControllerScript.Death", "wait 2");
+        }
+        Assert.True(Active("Canvas/HelperWindow"));
+        Do("call TutorialController.SetJumpHelper 0");
+        Assert.Equal(0, PlayerPrefs.GetInt("JumpHelper"));
+        Assert.False(Player._isHelperActive);
+        Assert.False(Active("Canvas/HelperRaycastBlocker"));
+    }
+
+    [Fact]
+    public void IdleNpcTriggersARandomStateEveryFewSeconds()
+    {
+        Load("Samurai_1", 10);
+        var animator = Get<Animator>("NPC");
+        Assert.Contains(Enumerable.Range(0, 3), n => animator.GetBool("state_" + n));
+        Assert.DoesNotContain(Enumerable.Range(3, 5), n => animator.GetBool("state_" + n));
+    }
+}
