@@ -131,7 +131,7 @@ namespace DG.Tweening
     }
 
     // The hidden behaviour that advances every tween, on scaled or unscaled time.
-    public class DOTweenComponent : MonoBehaviour
+    internal class DOTweenComponent : MonoBehaviour
     {
         static DOTweenComponent _instance;
         internal readonly List<Tween> _tweens = new List<Tween>();

@@ -167,7 +167,7 @@ namespace EasyMobile
     }
 
     // The hidden behaviour that runs the exports and uploads over later frames, kept across scenes.
-    public class EasyMobileRunner : MonoBehaviour
+    internal class EasyMobileRunner : MonoBehaviour
     {
         static EasyMobileRunner _instance;
 

@@ -187,6 +187,9 @@ public class LevelTests : GameTest
         Assert.False(Get<ParticleSystem>("Level/JumpPlaces/2/Zone").isPlaying);
         Assert.Equal(0f, Obj("Main Camera").transform.position.x, 2);
         Assert.True(Active("CharacterRoot/Character/ThrowingPoints"));
+
+        Do("call GameManager.ReduceCoints 10");
+        Assert.Equal("0", Text("Canvas/Coins/Text"));
     }
 
     [Fact]
@@ -236,7 +239,7 @@ public class LevelTests : GameTest
     }
 
     [Fact]
-    public void BestStarsStayAndNextLevelNeedsStarsAndAScene()
+    public void LevelCompleteKeepsBestStarsAndOffersOnlyWhatItsConditionsAllow()
     {
         PlayerPrefs.SetInt("Samurai_Level_1_Stars", 3);
         Load("Samurai_1");
@@ -257,6 +260,12 @@ public class LevelTests : GameTest
         Assert.Equal(1, PlayerPrefs.GetInt("Samurai_Level_9_Stars"));
         Assert.True(Active("Canvas/LevelComplete/RestartButton"));
         Assert.False(Active("Canvas/LevelComplete/NextLevelButton"));
+        Assert.True(Active("Canvas/LevelComplete/Frame/Coins/AdsButton"));
+
+        Load("Samurai_0");
+        Do("call GameManager.CompleteLevel", "wait 7");
+        Assert.True(Active("Canvas/LevelComplete/ExitButton"));
+        Assert.False(Active("Canvas/LevelComplete/Frame/Coins/AdsButton"));
     }
 
     [Fact]

@@ -11,6 +11,8 @@ public class StoreTests : GameTest
         StoreManager._isToShop = false;
         PlayerPrefs.SetInt("CoinsCount", 30);
         Load("StoreMenu");
+        Load("MainMenu");
+        Load("StoreMenu");
         Assert.Equal("0.99", Text("Canvas/Packs/Pack 0/Price"));
         Assert.Equal("19.99", Text("Canvas/Packs/Pack 4/Price"));
         Assert.Equal("30", Text("Canvas/Coins/Insert/amount"));
