@@ -17,7 +17,7 @@ namespace DG.Tweening.Core
 
 namespace DG.Tweening
 {
-    public enum Ease { Unset, Linear, OutCubic, InOutCubic, OutQuint, InElastic, OutElastic }
+    public enum Ease { OutCubic, InOutCubic, OutQuint, InElastic, OutElastic }
     public enum LoopType { Restart, Yoyo }
     public enum RotateMode { Fast, LocalAxisAdd }
 
