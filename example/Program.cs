@@ -91,7 +91,7 @@ public static class Program
     static void Call(string typeAndMember, string argument)
     {
         (string typeName, string member) = (typeAndMember.Split('.')[0], typeAndMember.Split('.')[1]);
-        Component component = EngineLoop.Objects().SelectMany(g => g.GetComponentsInChildren<Component>())
+        Component component = UnityEngine.Object.FindObjectsOfType<Component>()
             .FirstOrDefault(c => c.GetType().Name == typeName) ?? throw new ArgumentException("no " + typeName + " in the scene");
         FieldInfo field = component.GetType().GetField(member);
         if (field != null)

@@ -64,7 +64,11 @@ public static class Scenes
         return node;
     }
 
-    static T Add<T>(string path) where T : Component => Obj(path).GetComponent<T>() ?? Obj(path).AddComponent<T>();
+    static T Add<T>(string path) where T : Component
+    {
+        GameObject node = Obj(path);
+        return node.GetComponent<T>() ?? node.AddComponent<T>();
+    }
 
     static void Texts(params string[] paths) { foreach (string p in paths) Add<Text>(p); }
     static void Buttons(params string[] paths) { foreach (string p in paths) Add<Button>(p); }
