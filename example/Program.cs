@@ -44,7 +44,9 @@ public static class Program
             case "drag": EngineLoop.Drag(Point(args)); return null;
             case "release": EngineLoop.Release(Point(args)); return null;
             case "click":
-                Find(rest).GetComponent<Button>().onClick.Invoke();
+                Button button = Find(rest).GetComponent<Button>();
+                if (button.interactable && button.gameObject.activeInHierarchy)
+                    button.onClick.Invoke();
                 return null;
             case "set":
                 (string path, string value) = Split(rest);

@@ -6,6 +6,7 @@ using System.Linq;
 using EasyMobile;
 using RootMotion.Dynamics;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;
 
@@ -72,6 +73,7 @@ public static class Scenes
 
     static void Texts(params string[] paths) { foreach (string p in paths) Add<Text>(p); }
     static void Buttons(params string[] paths) { foreach (string p in paths) Add<Button>(p); }
+    static void Wire(string path, UnityAction call) => Add<Button>(path).onClick.AddListener(call);
     static void Images(params string[] paths) { foreach (string p in paths) Add<Image>(p); }
     static void Off(params string[] paths) { foreach (string p in paths) Obj(p).SetActive(false); }
 
@@ -92,7 +94,8 @@ public static class Scenes
         menu._coinsRequired = new[] { 0, 500 };
         menu._levelsUnderDevelop = LevelsUnderDevelop;
 
-        Buttons("LevelButton", "PagePoint");
+        Buttons("LevelButton");
+        Obj("PagePoint");
         Texts("LevelButton/LevelNum");
         Obj("LevelButton/Lock");
         for (int i = 1; i <= 3; i++)
@@ -107,16 +110,28 @@ public static class Scenes
             settings + "JumpHelper/Title", "Canvas/ThemeRestriction/Title", "Canvas/ThemeRestriction/OrText",
             "Canvas/ThemeRestriction/StarsRequired", "Canvas/ThemeRestriction/BuyButton/btn/Text", "Canvas/Stars/Insert/amount",
             "Canvas/Coins/Insert/amount");
-        Buttons("Canvas/Play Button", "Canvas/Options Button", "Canvas/Shop Button", "Canvas/ThemeRestriction/BuyButton/btn",
-            "Canvas/ChangeEnvironment_Left", "Canvas/ChangeEnvironment_Right", "Canvas/Level Select/ArrowLeft", "Canvas/Level Select/ArrowRight");
-        Images("Canvas/RaycastBlocker", "Canvas/RaycastBlockerTheme", "Canvas/LoadBG", "Canvas/LoadBG/GameLogo");
+        Wire("Canvas/Play Button", () => menu.OpenMenu("Level Select"));
+        Wire("Canvas/Options Button", () => menu.OpenMenu("Settings"));
+        Wire("Canvas/Shop Button", menu.PrepareToShop);
+        Wire("Canvas/ThemeRestriction/BuyButton/btn", menu.BuyTheme);
+        Wire("Canvas/ChangeEnvironment_Left", () => menu.ChangeTheme(false));
+        Wire("Canvas/ChangeEnvironment_Right", () => menu.ChangeTheme(true));
+        Wire("Canvas/Level Select/ArrowLeft", () => menu.ChangeLevelSelectorPage(false));
+        Wire("Canvas/Level Select/ArrowRight", () => menu.ChangeLevelSelectorPage(true));
+        Images("Canvas/RaycastBlocker", "Canvas/LoadBG", "Canvas/LoadBG/GameLogo");
+        Add<Image>("Canvas/RaycastBlockerTheme").color = new Color(1, 1, 1, 0);
         Obj("Canvas/Level Select/RadioGroup");
         Obj("Canvas/Level Select/Grid");
-        foreach (string quality in new[] { "Low", "Medium", "Max" })
-            Add<Toggle>(settings + "Quality Toggles/Quality/" + quality);
-        Add<Toggle>(settings + "JumpHelper/checkbox");
+        string[] qualities = { "Low", "Medium", "Max" };
+        for (int i = 0; i < qualities.Length; i++)
+        {
+            int id = i;
+            Add<Toggle>(settings + "Quality Toggles/Quality/" + qualities[i]).onValueChanged.AddListener(on => { if (on) menu.ChangeQualityLevel(id); });
+        }
+        Add<Toggle>(settings + "JumpHelper/checkbox").onValueChanged.AddListener(menu.SetJumpHelper);
         var sound = Add<Slider>(settings + "Sound Slider/Slider");
         var music = Add<Slider>(settings + "Music Slider/Slider");
+        sound.value = music.value = 1;
         sound.onValueChanged.AddListener(v => menu.ChangeSoundVolume(sound));
         music.onValueChanged.AddListener(v => menu.ChangeMusicBGVolume(music));
         foreach (string cover in new[] { "LoadToShop", "LoadToStore" })
@@ -157,8 +172,11 @@ public static class Scenes
         Texts("Canvas/BuyButton/btn/Text", "Canvas/ChangeShopButton/btn/Text", "Canvas/BackButton/Text", "Canvas/CharacterRestriction/Title",
             "Canvas/CharacterRestriction/OrText", "Canvas/CharacterRestriction/StarsRequired", "Canvas/CharacterRestriction/BuyButton/btn/Text",
             "Canvas/Stars/Insert/amount", "Canvas/Coins/Insert/amount");
-        Buttons("Canvas/BuyButton/btn", "Canvas/BuyButton/StoreButton", "Canvas/ChangeShopButton/btn", "Canvas/BackButton",
-            "Canvas/CharacterRestriction/BuyButton/btn");
+        Buttons("Canvas/BuyButton/btn");
+        Wire("Canvas/BuyButton/StoreButton", shop.PrepareToStore);
+        Wire("Canvas/ChangeShopButton/btn", shop.ChangeShop);
+        Wire("Canvas/BackButton", shop.PrepareToMenu);
+        Wire("Canvas/CharacterRestriction/BuyButton/btn", shop.BuyTheme);
         Images("Canvas/RaycastBlockerCharacter");
         foreach (string cover in new[] { "LoadToStore", "LoadToMenu" })
             Obj("Canvas/" + cover).transform.localPosition = new Vector3(1500, 0, 0);
@@ -167,15 +185,16 @@ public static class Scenes
 
     static void StoreMenu()
     {
-        Add<PurchaserManager>("Store");
-        Add<StoreManager>("Store");
+        var purchaser = Add<PurchaserManager>("Store");
+        var store = Add<StoreManager>("Store");
         Texts("Canvas/Coins/Insert/amount");
         for (int i = 0; i < 5; i++)
         {
-            Buttons("Canvas/Packs/Pack " + i);
+            int pack = i;
+            Wire("Canvas/Packs/Pack " + i, () => purchaser.BuyItem(pack));
             Texts("Canvas/Packs/Pack " + i + "/Price");
         }
-        Buttons("Canvas/BackButton");
+        Wire("Canvas/BackButton", store.PrepareToBack);
         Obj("Canvas/LoadToBack").transform.localPosition = new Vector3(1500, 0, 0);
     }
 
@@ -198,9 +217,14 @@ public static class Scenes
             "Canvas/Coins/icon");
         Add<ClipPlayerUI>("Canvas/ClipBG/ClipPlayerUI");
         Add<RawImage>("Canvas/ClipBG/ClipPlayerUI");
-        Buttons("Canvas/ClipBG/GIF", "Canvas/ClipBG/Giphy", "Canvas/ClipBG/Export", "Canvas/ClipBG/Exit", "Canvas/PausePlayButton",
-            "Canvas/LevelComplete/Frame/Coins/AdsButton", "Canvas/LevelComplete/ExitButton", "Canvas/LevelComplete/RestartButton",
-            "Canvas/LevelComplete/NextLevelButton");
+        Buttons("Canvas/ClipBG/GIF", "Canvas/PausePlayButton");
+        Wire("Canvas/ClipBG/Export", game.SaveGIF);
+        Wire("Canvas/ClipBG/Giphy", game.SendToGiphy);
+        Wire("Canvas/ClipBG/Exit", game.MoveClipToCorner);
+        Wire("Canvas/LevelComplete/Frame/Coins/AdsButton", game.ShowAds);
+        Wire("Canvas/LevelComplete/ExitButton", () => game.PrepareToLoad(0));
+        Wire("Canvas/LevelComplete/RestartButton", () => game.PrepareToLoad(1));
+        Wire("Canvas/LevelComplete/NextLevelButton", () => game.PrepareToLoad(2));
         Texts("Canvas/LevelComplete/Header/Text", "Canvas/LevelComplete/Frame/Coins/MoneyPlatform/Text", "Canvas/Stars/Text",
             "Canvas/Coins/Text", "Canvas/Combos/TrickCount", "Canvas/Combos/TrickName", "Canvas/ExportWindow/Title");
         Obj("Canvas/LevelComplete/Frame/Coins/MoneyPlatform/Text").GetComponent<Text>().text = "0";
@@ -241,8 +265,8 @@ public static class Scenes
         Obj("Level/JumpPlaces/3/LevelEnd");
 
         Obj("CharacterRoot").transform.position = new Vector3(0, 0.1f, 0);
+        Obj("CharacterRoot").transform.eulerAngles = new Vector3(0, 90, 0);
         GameObject character = Obj("CharacterRoot/Character");
-        character.transform.localEulerAngles = new Vector3(0, 90, 0);
         var player = character.AddComponent<PlayerControllerScript>();
         character.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { name = "Character" };
         character.AddComponent<AudioSource>();
@@ -283,18 +307,23 @@ public static class Scenes
         if (theme == "Samurai" && n == 0)
         {
             var tutorial = Add<TutorialController>("TutorialController");
-            tutorial._finger = Add<SpriteRenderer>("Tutorial/Finger").transform;
+            var clear = new Color(1, 1, 1, 0);
+            Add<SpriteRenderer>("Tutorial/Finger").color = clear;
             for (int i = 0; i < 3; i++)
-                Add<SpriteRenderer>("Tutorial/Points/Arrow " + i);
+                Add<SpriteRenderer>("Tutorial/Points/Arrow " + i).color = clear;
+            tutorial._finger = Obj("Tutorial/Finger").transform;
             tutorial._points = Obj("Tutorial/Points").transform;
             tutorial._playerHips = player._hips.transform;
-            Images("Canvas/TapLeft", "Canvas/TapLeft/Finger", "Canvas/TapRight", "Canvas/TapRight/Finger", "Canvas/TutorialText");
+            Images("Canvas/TutorialText");
+            foreach (string tap in new[] { "Canvas/TapLeft", "Canvas/TapLeft/Finger", "Canvas/TapRight", "Canvas/TapRight/Finger" })
+                Add<Image>(tap).color = clear;
             tutorial._tapLeft = Obj("Canvas/TapLeft").transform;
             tutorial._tapRight = Obj("Canvas/TapRight").transform;
             tutorial._tutorialText = Add<Text>("Canvas/TutorialText/Text");
             tutorial._playerController = player;
             Texts("Canvas/HelperWindow/Title", "Canvas/HelperWindow/Frame/Text", "Canvas/HelperWindow/NoButton/Text", "Canvas/HelperWindow/YesButton/Text");
-            Buttons("Canvas/HelperWindow/NoButton", "Canvas/HelperWindow/YesButton");
+            Wire("Canvas/HelperWindow/NoButton", () => tutorial.SetJumpHelper(0));
+            Wire("Canvas/HelperWindow/YesButton", () => tutorial.SetJumpHelper(1));
             Images("Canvas/HelperRaycastBlocker");
             Off("Canvas/HelperWindow", "Canvas/HelperRaycastBlocker");
         }

@@ -180,6 +180,7 @@ public class LevelTests : GameTest
         Assert.Equal("0", Text("Canvas/Coins/Text"));
         Assert.Equal(0f, Player.transform.position.x, 3);
         Assert.Equal(0.1f, Player.transform.position.y, 3);
+        Assert.Equal(0f, Player.transform.position.z, 3);
         Assert.Equal(11, Obj("Level/JumpPlaces/1/Landing").layer);
         Assert.True(Get<ParticleSystem>("Level/JumpPlaces/1/Zone").isPlaying);
         Assert.Equal(9, Obj("Level/JumpPlaces/2/Landing").layer);
@@ -190,6 +191,10 @@ public class LevelTests : GameTest
 
         Do("call GameManager.ReduceCoints 10");
         Assert.Equal("0", Text("Canvas/Coins/Text"));
+
+        Do("move PuppetMaster/Hips 0 1 0");
+        Jump();
+        Assert.Equal(0f, Hips.velocity.z, 3);
     }
 
     [Fact]
@@ -297,14 +302,15 @@ public class LevelTests : GameTest
     [Fact]
     public void LeavingLoadsTheMenuTheSameOrTheNextLevel()
     {
+        PlayerPrefs.SetInt("Samurai_Level_1_Stars", 1);
         Load("Samurai_1");
-        Do("call GameManager.PrepareToLoad 1", "wait 0.7");
+        Do("call GameManager.CompleteLevel", "wait 6", "click Canvas/LevelComplete/RestartButton", "wait 0.7");
         Assert.Equal("Samurai_1", Do("scene"));
-        Do("wait 1", "call GameManager.PrepareToLoad 2", "wait 0.5");
+        Do("wait 1", "call GameManager.CompleteLevel", "wait 6", "click Canvas/LevelComplete/NextLevelButton", "wait 0.5");
         Assert.Equal("Samurai_1", Do("scene"));
         Do("wait 0.2");
         Assert.Equal("Samurai_2", Do("scene"));
-        Do("wait 1", "call GameManager.PrepareToLoad 0", "wait 0.7");
+        Do("wait 1", "call GameManager.CompleteLevel", "wait 6", "click Canvas/LevelComplete/ExitButton", "wait 0.7");
         Assert.Equal("MainMenu", Do("scene"));
     }
 
@@ -313,14 +319,16 @@ public class LevelTests : GameTest
     {
         Load("Samurai_1");
         PlayToTheEnd(stars: 1);
-        Do("wait 7", "call GameManager.ShowAds");
+        Advertisement.StandInResult = ShowResult.Failed;
+        Do("wait 7", "click Canvas/LevelComplete/Frame/Coins/AdsButton");
+        Assert.Contains("[toast] The ad could not be shown.", Output.ToString());
+        Assert.Equal(20, PlayerPrefs.GetInt("CoinsCount"));
+
+        Advertisement.StandInResult = ShowResult.Finished;
+        Do("click Canvas/LevelComplete/Frame/Coins/AdsButton");
         Assert.Equal(40, PlayerPrefs.GetInt("CoinsCount"));
         Assert.Equal("40", Text("Canvas/LevelComplete/Frame/Coins/MoneyPlatform/Text"));
-        Assert.False(Get<Button>("Canvas/LevelComplete/Frame/Coins/AdsButton").interactable);
-
-        Advertisement.StandInResult = ShowResult.Failed;
-        Do("call GameManager.ShowAds");
-        Assert.Contains("[toast] The ad could not be shown.", Output.ToString());
+        Do("click Canvas/LevelComplete/Frame/Coins/AdsButton");
         Assert.Equal(40, PlayerPrefs.GetInt("CoinsCount"));
     }
 
@@ -336,7 +344,7 @@ public class LevelTests : GameTest
         Assert.True(Active("Canvas/ClipBG/Export"));
         Assert.Equal(3f, Obj("Canvas/ClipBG").transform.localScale.x, 3);
 
-        Do("call GameManager.SaveGIF");
+        Do("click Canvas/ClipBG/Export");
         Assert.True(Active("Canvas/ExportWindow"));
         Assert.False(Get<Button>("Canvas/ClipBG/Export").interactable);
         Do("wait 0.1");
@@ -345,12 +353,12 @@ public class LevelTests : GameTest
         Assert.Equal("GIF8", new string(File.ReadAllBytes(path).Take(4).Select(b => (char)b).ToArray()));
         Assert.False(Active("Canvas/ExportWindow"));
 
-        Do("call GameManager.SendToGiphy", "wait 0.1");
+        Do("click Canvas/ClipBG/Giphy", "wait 0.1");
         Assert.Contains("[share] file://", Output.ToString());
         Assert.Contains("[toast] Uploaded to Giphy: file://", Output.ToString());
         Assert.True(Get<Button>("Canvas/ClipBG/Exit").interactable);
 
-        Do("click Canvas/ClipBG/GIF", "wait 2.1");
+        Do("click Canvas/ClipBG/Exit", "wait 2.1");
         Assert.True(Player._isUnderControl);
         Assert.False(Active("Canvas/ClipBG/Export"));
         Assert.Equal(1f, Obj("Canvas/ClipBG").transform.localScale.x, 3);
@@ -363,7 +371,7 @@ public class LevelTests : GameTest
         Jump();
         Do("wait 6");
         LandOn(1);
-        Do("call GameManager.SendToGiphy");
+        Do("click Canvas/ClipBG/GIF", "wait 1.1", "click Canvas/ClipBG/Giphy");
         string path = Path.Combine(Application.persistentDataPath, "myGif.gif");
         while (!Output.ToString().Contains("GIF saved"))
             Do("wait 0.01");

@@ -61,6 +61,7 @@ public class MenuTests : GameTest
     {
         PlayerPrefs.SetInt("Samurai_Level_0_Stars", 2);
         Load("MainMenu");
+        Do("click Canvas/Play Button", "wait 0.5");
         const string grid = "Canvas/Level Select/Grid/";
 
         Assert.Equal("1", Text(grid + "#0/LevelNum"));
@@ -74,7 +75,7 @@ public class MenuTests : GameTest
         Assert.False(Obj("Canvas/Level Select/ArrowLeft").activeSelf);
         Assert.True(Obj("Canvas/Level Select/ArrowRight").activeSelf);
 
-        Do("call MenuManager.ChangeLevelSelectorPage true", "wait 0.1");
+        Do("click Canvas/Level Select/ArrowRight", "wait 0.1");
         Assert.Equal(4, Obj("Canvas/Level Select/Grid").transform.childCount);
         Assert.Equal("9", Text(grid + "#0/LevelNum"));
         Assert.True(Obj(grid + "#2/Work").activeSelf);
@@ -90,7 +91,7 @@ public class MenuTests : GameTest
         for (int i = 0; i < 10; i++)
             PlayerPrefs.SetInt("Samurai_Level_" + i + "_Stars", 1);
         Load("MainMenu");
-        Do("call MenuManager.ChangeLevelSelectorPage true", "wait 0.1");
+        Do("click Canvas/Play Button", "wait 0.5", "click Canvas/Level Select/ArrowRight", "wait 0.1");
         const string work = "Canvas/Level Select/Grid/#2";
 
         Assert.True(Obj(work + "/Work").activeSelf);
@@ -104,7 +105,7 @@ public class MenuTests : GameTest
     public void PlayingALevelGoesThroughTheShopInChooseMode()
     {
         Load("MainMenu");
-        Do("click Canvas/Level Select/Grid/#0", "wait 1.2");
+        Do("click Canvas/Play Button", "wait 0.5", "click Canvas/Level Select/Grid/#0", "wait 1.2");
         Assert.Equal("ShopMenu", Do("scene"));
         Assert.Equal("Choose", Text("Canvas/BuyButton/btn/Text"));
 
@@ -117,7 +118,7 @@ public class MenuTests : GameTest
     {
         PlayerPrefs.SetInt("CoinsCount", 600);
         Load("MainMenu");
-        Do("call MenuManager.ChangeTheme true", "wait 1.2");
+        Do("click Canvas/ChangeEnvironment_Right", "wait 1.2");
 
         Assert.NotNull(GameObject.Find("VikingLevel"));
         Assert.Null(GameObject.Find("SamuraiLevel"));
@@ -130,7 +131,7 @@ public class MenuTests : GameTest
         Assert.Equal("500", Text("Canvas/ThemeRestriction/BuyButton/btn/Text"));
         Assert.True(Get<Button>("Canvas/ThemeRestriction/BuyButton/btn").interactable);
 
-        Do("call MenuManager.BuyTheme");
+        Do("click Canvas/ThemeRestriction/BuyButton/btn");
         Assert.Equal(1, PlayerPrefs.GetInt("Theme_1_Opened"));
         Assert.Equal(100, PlayerPrefs.GetInt("CoinsCount"));
         Assert.Equal("100", Text("Canvas/Coins/Insert/amount"));
@@ -143,9 +144,11 @@ public class MenuTests : GameTest
     {
         PlayerPrefs.SetInt("CoinsCount", 100);
         Load("MainMenu");
-        Do("call MenuManager.ChangeTheme true", "wait 1.2");
+        Do("click Canvas/ChangeEnvironment_Right", "wait 1.2");
         Assert.Equal(Color.red, Get<Text>("Canvas/ThemeRestriction/BuyButton/btn/Text").color);
         Assert.False(Get<Button>("Canvas/ThemeRestriction/BuyButton/btn").interactable);
+        Do("click Canvas/ThemeRestriction/BuyButton/btn");
+        Assert.Equal(100, PlayerPrefs.GetInt("CoinsCount"));
 
         PlayerPrefs.SetInt("Theme_1_Opened", 1);
         Load("MainMenu");
@@ -164,7 +167,7 @@ public class MenuTests : GameTest
     {
         Load("MainMenu");
         Do("set " + Settings + "Sound Slider/Slider 0.3", "set " + Settings + "Music Slider/Slider 0.6");
-        Do("call MenuManager.ChangeQualityLevel 2", "call MenuManager.SetJumpHelper true");
+        Do("set " + Settings + "Quality Toggles/Quality/Max true", "set " + Settings + "JumpHelper/checkbox true");
 
         Assert.Equal(0.3f, PlayerPrefs.GetFloat("Sound Volume"));
         Assert.Equal(0.3f, Get<AudioSource>("MenuManager").volume);
@@ -173,17 +176,20 @@ public class MenuTests : GameTest
         Assert.Equal(2, PlayerPrefs.GetInt("QualityID"));
         Assert.Equal(1, PlayerPrefs.GetInt("JumpHelper"));
 
+        PlayerPrefs.SetFloat("Sound Volume", 0);
+        PlayerPrefs.SetFloat("Music Volume", 0);
         Load("MainMenu");
         Assert.True(Get<Toggle>(Settings + "Quality Toggles/Quality/Max").isOn);
         Assert.True(Get<Toggle>(Settings + "JumpHelper/checkbox").isOn);
-        Assert.Equal(0.3f, Get<Slider>(Settings + "Sound Slider/Slider").value);
+        Assert.Equal(0f, Get<AudioSource>("MenuManager").volume);
+        Assert.Equal(0f, Get<AudioSource>("MusicBG").volume);
     }
 
     [Fact]
     public void PopupMenuOpensWithTheBlockerAndClosesAfterItsFade()
     {
         Load("MainMenu");
-        Do("call MenuManager.OpenMenu Settings", "wait 0.5");
+        Do("click Canvas/Options Button", "wait 0.5");
         Assert.True(Active("Canvas/Settings"));
         Assert.True(Active("Canvas/RaycastBlocker"));
         Assert.Equal(1f, Get<Text>("Canvas/Settings/Header/Text").color.a);
@@ -199,7 +205,7 @@ public class MenuTests : GameTest
     public void MenuOpensTheShopAndTheStoreWhoseBackReturnsToTheMenu()
     {
         Load("MainMenu");
-        Do("call MenuManager.PrepareToShop", "wait 0.9");
+        Do("click Canvas/Shop Button", "wait 0.9");
         Assert.Equal("MainMenu", Do("scene"));
         Do("wait 0.3");
         Assert.Equal("ShopMenu", Do("scene"));
@@ -208,7 +214,7 @@ public class MenuTests : GameTest
         Load("MainMenu");
         Do("call MenuManager.PrepareToStore", "wait 1.2");
         Assert.Equal("StoreMenu", Do("scene"));
-        Do("call StoreManager.PrepareToBack", "wait 1.2");
+        Do("click Canvas/BackButton", "wait 1.2");
         Assert.Equal("MainMenu", Do("scene"));
     }
 }

@@ -66,7 +66,7 @@ public class ShopTests : GameTest
         Assert.Equal("500", Text("Canvas/CharacterRestriction/BuyButton/btn/Text"));
         Assert.True(Get<Button>("Canvas/CharacterRestriction/BuyButton/btn").interactable);
 
-        Do("call ShopManager.BuyTheme");
+        Do("click Canvas/CharacterRestriction/BuyButton/btn");
         Assert.Equal(1, PlayerPrefs.GetInt("Theme_1_Opened"));
         Assert.Equal(50, PlayerPrefs.GetInt("CoinsCount"));
         Assert.Equal("50", Text("Canvas/Coins/Insert/amount"));
@@ -84,7 +84,7 @@ public class ShopTests : GameTest
     {
         PlayerPrefs.SetInt("Trick 2", 1);
         Load("ShopMenu");
-        Do("call ShopManager.ChangeShop", "wait 1");
+        Do("click Canvas/ChangeShopButton/btn", "wait 1");
         Assert.Equal("Characters", Text("Canvas/ChangeShopButton/btn/Text"));
         Assert.Equal("Selected", Text("Canvas/BuyButton/btn/Text"));
         Assert.False(Get<Button>("Canvas/BuyButton/btn").interactable);
@@ -95,7 +95,7 @@ public class ShopTests : GameTest
         SwipeLeft();
         Assert.Equal("Choose", Text("Canvas/BuyButton/btn/Text"));
 
-        Do("call ShopManager.ChangeShop", "wait 1");
+        Do("click Canvas/ChangeShopButton/btn", "wait 1");
         Assert.Equal("Tricks", Text("Canvas/ChangeShopButton/btn/Text"));
         Assert.Equal(0f, Obj("Characters").transform.position.x, 3);
     }
@@ -113,7 +113,7 @@ public class ShopTests : GameTest
         Assert.Equal("buy", LastSound("ShopManager"));
         Assert.Equal("Purchased", Text("Canvas/BuyButton/btn/Text"));
 
-        Do("call ShopManager.ChangeShop", "wait 1");
+        Do("click Canvas/ChangeShopButton/btn", "wait 1");
         SwipeLeft();
         Do("click Canvas/BuyButton/btn");
         Assert.Equal(1, PlayerPrefs.GetInt("Trick 1"));
@@ -135,7 +135,7 @@ public class ShopTests : GameTest
     {
         PlayerPrefs.SetInt("CoinsCount", 120);
         Load("ShopMenu");
-        Do("call ShopManager.ChangeShop", "wait 1");
+        Do("click Canvas/ChangeShopButton/btn", "wait 1");
         SwipeLeft();
         SwipeLeft();
         Do("click Canvas/BuyButton/btn");
@@ -169,12 +169,13 @@ public class ShopTests : GameTest
     public void ShopOpensTheStoreWhoseBackReturnsAndGoesToTheMenu()
     {
         Load("ShopMenu");
-        Do("call ShopManager.PrepareToStore", "wait 1.2");
+        SwipeLeft();
+        Do("click Canvas/BuyButton/StoreButton", "wait 1.2");
         Assert.Equal("StoreMenu", Do("scene"));
-        Do("call StoreManager.PrepareToBack", "wait 1.2");
+        Do("click Canvas/BackButton", "wait 1.2");
         Assert.Equal("ShopMenu", Do("scene"));
 
-        Do("wait 1", "call ShopManager.PrepareToMenu", "wait 1.2");
+        Do("wait 1", "click Canvas/BackButton", "wait 1.2");
         Assert.Equal("MainMenu", Do("scene"));
     }
 }

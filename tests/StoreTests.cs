@@ -17,16 +17,16 @@ public class StoreTests : GameTest
         Assert.Equal("19.99", Text("Canvas/Packs/Pack 4/Price"));
         Assert.Equal("30", Text("Canvas/Coins/Insert/amount"));
 
-        Do("call PurchaserManager.BuyItem 3");
+        Do("click Canvas/Packs/Pack 3");
         Assert.Contains("OnPurchaseFailed", Output.ToString());
         Assert.Equal(30, PlayerPrefs.GetInt("CoinsCount"));
 
         StandInStore.PayNextPurchase();
-        Do("call PurchaserManager.BuyItem 4");
+        Do("click Canvas/Packs/Pack 4");
         Assert.Equal(50030, PlayerPrefs.GetInt("CoinsCount"));
         Assert.Equal("50030", Text("Canvas/Coins/Insert/amount"));
         StandInStore.PayNextPurchase();
-        Do("call PurchaserManager.BuyItem 0");
+        Do("click Canvas/Packs/Pack 0");
         Assert.Equal(51030, PlayerPrefs.GetInt("CoinsCount"));
     }
 
@@ -42,7 +42,7 @@ public class StoreTests : GameTest
         {
             Load("StoreMenu");
             Assert.Equal("Error", Text("Canvas/Packs/Pack 2/Price"));
-            Do("call PurchaserManager.BuyItem 2");
+            Do("click Canvas/Packs/Pack 2");
             Assert.Contains("Not initialized", Output.ToString());
             Assert.Equal(0, PlayerPrefs.GetInt("CoinsCount"));
         }

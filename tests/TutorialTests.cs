@@ -16,6 +16,8 @@ public class TutorialTests : GameTest
         Load("Samurai_0", 0.5f);
         Assert.Equal("Jump from platform to platform", Hint);
         Assert.False(Player._isUnderControl);
+        Assert.Equal(0f, Get<SpriteRenderer>("Tutorial/Finger").color.a);
+        Assert.Equal(0f, Get<SpriteRenderer>("Tutorial/Points/Arrow 0").color.a);
         foreach (string hint in new[] { "Touch the screen and hold", "Drag away to aim", "The longer the swipe, the higher the jump", "Release to jump!" })
         {
             Tap();
@@ -28,6 +30,7 @@ public class TutorialTests : GameTest
         Assert.Equal(0f, Time.timeScale);
         Assert.Equal("Hold the left or right side to flip", Hint);
         Assert.True(Player._isUnderControl);
+        Assert.True(Get<UnityEngine.UI.Image>("Canvas/TapLeft").color.a < 1);
         Tap();
         Do("wait 1");
         Assert.Equal(1f, Time.timeScale);
@@ -37,7 +40,7 @@ public class TutorialTests : GameTest
         Assert.True(Active("Canvas/HelperWindow"));
         Assert.True(Active("Canvas/HelperRaycastBlocker"));
         Assert.False(Player._isUnderControl);
-        Do("call TutorialController.SetJumpHelper 1");
+        Do("click Canvas/HelperWindow/YesButton");
         Assert.Equal(1, PlayerPrefs.GetInt("JumpHelper"));
         Assert.True(Player._isHelperActive);
         Assert.True(Player._isUnderControl);
@@ -54,7 +57,7 @@ public class TutorialTests : GameTest
             Do("call PlayerControllerScript._isDead true", "wait 0.1", "call PlayerControllerScript.Death", "wait 2");
         }
         Assert.True(Active("Canvas/HelperWindow"));
-        Do("call TutorialController.SetJumpHelper 0");
+        Do("click Canvas/HelperWindow/NoButton");
         Assert.Equal(0, PlayerPrefs.GetInt("JumpHelper"));
         Assert.False(Player._isHelperActive);
         Assert.False(Active("Canvas/HelperRaycastBlocker"));
