@@ -342,18 +342,18 @@ public class GameManager : MonoBehaviour
 
                     _audioSource.PlayOneShot(_clips[7]);
                     _canvas.Find("LevelComplete/Frame/Coins/MoneyPlatform/Text").GetComponent<Text>().text = coinsToCount.ToString();
-                    // A tap skips the count-up: the counter jumps to the total and the tweens are
-                    // killed. On the next frame the mismatch check sees the final value and runs
-                    // the finishing branch.
-                    if (Input.GetMouseButtonDown(0))
-                    {
-                        coinsToCount = _coinsCount;
-                        for (int i = 0; i < countTweens.Length; i++)
-                        {
-                            countTweens[i].Kill();
-                        }
-                    }  
                 }
+                // A tap skips the count-up: the counter jumps to the total and the tweens are
+                // killed. On the next frame the mismatch check sees the final value and runs
+                // the finishing branch.
+                if (Input.GetMouseButtonDown(0))
+                {
+                    coinsToCount = _coinsCount;
+                    for (int i = 0; i < countTweens.Length; i++)
+                    {
+                        countTweens[i].Kill();
+                    }
+                }  
                 yield return null;
             }            
         }

@@ -280,8 +280,7 @@ public class LevelTests : GameTest
         PlayToTheEnd(stars: 0);
         Do("wait 3.2");
         Assert.NotEqual("20", Text("Canvas/LevelComplete/Frame/Coins/MoneyPlatform/Text"));
-        // The count reads a tap on the frames where its number changes, one in three here.
-        Do("press 640 300", "release 640 300", "press 640 300", "release 640 300", "press 640 300", "release 640 300", "wait 0.05");
+        Do("press 640 300", "release 640 300", "wait 0.05");
         Assert.Equal("20", Text("Canvas/LevelComplete/Frame/Coins/MoneyPlatform/Text"));
         Assert.Equal(20, PlayerPrefs.GetInt("CoinsCount"));
     }
