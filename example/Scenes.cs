@@ -293,7 +293,6 @@ public static class Scenes
         player._puppetMaster.targetRoot = character.transform;
         player._puppetMaster.muscles = new[] { new Muscle { rigidbody = player._hips } };
         player._clips = Assets<AudioClip>("jump", "landing", "trick", "hit 1", "hit 2", "hit 3", "hit 4", "fall");
-        player._whatIsPlayer = 1 << 8;
         player._whatIsGround = (1 << 9) | (1 << 11);
         player._swipeLength = 300;
         player._rotationSmoothnes = 1000;
@@ -313,7 +312,6 @@ public static class Scenes
                 Add<SpriteRenderer>("Tutorial/Points/Arrow " + i).color = clear;
             tutorial._finger = Obj("Tutorial/Finger").transform;
             tutorial._points = Obj("Tutorial/Points").transform;
-            tutorial._playerHips = player._hips.transform;
             Images("Canvas/TutorialText");
             foreach (string tap in new[] { "Canvas/TapLeft", "Canvas/TapLeft/Finger", "Canvas/TapRight", "Canvas/TapRight/Finger" })
                 Add<Image>(tap).color = clear;

@@ -94,7 +94,6 @@ namespace DG.Tweening
         public static T SetDelay<T>(this T t, float delay) where T : Tween { t._delay = delay; return t; }
         public static T SetEase<T>(this T t, Ease ease) where T : Tween => t;
         public static T SetEase<T>(this T t, Ease ease, float amplitude, float period) where T : Tween => t;
-        public static T SetLoops<T>(this T t, int loops) where T : Tween { t._loops = loops; return t; }
         public static T SetLoops<T>(this T t, int loops, LoopType loopType) where T : Tween { t._loops = loops; t._loopType = loopType; return t; }
         public static T SetId<T>(this T t, object id) where T : Tween { t._id = id; return t; }
         public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween { t._unscaled = isIndependentUpdate; return t; }

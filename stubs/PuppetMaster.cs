@@ -10,8 +10,8 @@ namespace RootMotion.Dynamics
 
     public class PuppetMaster : MonoBehaviour
     {
-        public enum Mode { Active, Kinematic, Disabled }
-        public enum State { Alive, Dead, Frozen }
+        public enum Mode { Active, Disabled }
+        public enum State { Alive }
 
         public float pinWeight = 1;
         public float mappingWeight = 1;

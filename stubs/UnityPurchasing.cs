@@ -6,7 +6,7 @@ using System.Linq;
 namespace UnityEngine.Purchasing
 {
     public enum ProductType { Consumable }
-    public enum PurchaseProcessingResult { Complete, Pending }
+    public enum PurchaseProcessingResult { Complete }
     public enum PurchaseFailureReason { PaymentDeclined }
     public enum InitializationFailureReason { NoProductsAvailable }
 
@@ -91,7 +91,10 @@ namespace UnityEngine.Purchasing
             if (products.Count == 0)
                 listener.OnInitializeFailed(InitializationFailureReason.NoProductsAvailable);
             else
-                listener.OnInitialized(new StandInStore(listener, products), new StandInStore(listener, products));
+            {
+                var store = new StandInStore(listener, products);
+                listener.OnInitialized(store, store);
+            }
         }
     }
 

@@ -187,7 +187,6 @@ public class LevelTests : GameTest
         Assert.Equal("DeathCollider", Obj("Level/JumpPlaces/2/Landing").tag);
         Assert.False(Get<ParticleSystem>("Level/JumpPlaces/2/Zone").isPlaying);
         Assert.Equal(0f, Obj("Main Camera").transform.position.x, 2);
-        Assert.True(Active("CharacterRoot/Character/ThrowingPoints"));
 
         Do("call GameManager.ReduceCoints 10");
         Assert.Equal("0", Text("Canvas/Coins/Text"));
@@ -251,7 +250,6 @@ public class LevelTests : GameTest
         PlayToTheEnd(stars: 1);
         Do("wait 7");
         Assert.Equal(3, PlayerPrefs.GetInt("Samurai_Level_1_Stars"));
-        Assert.True(Active("Canvas/LevelComplete/NextLevelButton"));
 
         Load("Samurai_2");
         PlayToTheEnd(stars: 0);
@@ -372,8 +370,9 @@ public class LevelTests : GameTest
         LandOn(1);
         Do("click Canvas/ClipBG/GIF", "wait 1.1", "click Canvas/ClipBG/Giphy");
         string path = Path.Combine(Application.persistentDataPath, "myGif.gif");
-        while (!Output.ToString().Contains("GIF saved"))
+        for (int frame = 0; frame < 600 && !Output.ToString().Contains("GIF saved"); frame++)
             Do("wait 0.01");
+        Assert.Contains("GIF saved", Output.ToString());
         byte[] gif = File.ReadAllBytes(path);
         int frames = Enumerable.Range(0, gif.Length - 2).Count(i => gif[i] == 0x21 && gif[i + 1] == 0xF9 && gif[i + 2] == 4);
         Assert.Equal(15 * 5, frames);

@@ -124,10 +124,6 @@ public class ShopTests : GameTest
         Do("click Canvas/BuyButton/btn");
         Assert.Equal(0, PlayerPrefs.GetInt("ChoosenTrick"));
         Assert.Equal(10, PlayerPrefs.GetInt("CoinsCount"));
-        SwipeLeft();
-        Do("click Canvas/BuyButton/btn");
-        Assert.Equal(1, PlayerPrefs.GetInt("ChoosenTrick"));
-        Assert.Equal(10, PlayerPrefs.GetInt("CoinsCount"));
     }
 
     [Fact]

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -58,17 +59,29 @@ public class TutorialTests : GameTest
         }
         Assert.True(Active("Canvas/HelperWindow"));
         Do("click Canvas/HelperWindow/NoButton");
-        Assert.Equal(0, PlayerPrefs.GetInt("JumpHelper"));
-        Assert.False(Player._isHelperActive);
+        Assert.Contains("JumpHelper = 0", Do("prefs"));
+        Assert.True(Player._isUnderControl);
         Assert.False(Active("Canvas/HelperRaycastBlocker"));
     }
 
     [Fact]
     public void IdleNpcTriggersARandomStateEveryFewSeconds()
     {
-        Load("Samurai_1", 10);
+        Load("Samurai_1", 0);
         var animator = Get<Animator>("NPC");
-        Assert.Contains(Enumerable.Range(0, 3), n => animator.GetBool("state_" + n));
-        Assert.DoesNotContain(Enumerable.Range(3, 5), n => animator.GetBool("state_" + n));
+        var seen = new List<float> { 0 };
+        for (int frame = 1; frame <= 60 * 60; frame++)
+        {
+            EngineLoop.Step(1 / 60f);
+            // The animator takes each trigger, so it is read and cleared on the frame it is set.
+            foreach (string state in Enumerable.Range(0, 8).Select(n => "state_" + n).Where(animator.GetBool))
+            {
+                Assert.Matches("state_[0-2]", state);
+                seen.Add(frame / 60f);
+                animator.SetBool(state, false);
+            }
+        }
+        Assert.True(seen.Count > 6);
+        Assert.All(seen.Zip(seen.Skip(1), (last, next) => next - last), gap => Assert.InRange(gap, 2f, 10f));
     }
 }
