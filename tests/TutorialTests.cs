@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class TutorialTests : GameTest
@@ -31,7 +32,7 @@ public class TutorialTests : GameTest
         Assert.Equal(0f, Time.timeScale);
         Assert.Equal("Hold the left or right side to flip", Hint);
         Assert.True(Player._isUnderControl);
-        Assert.True(Get<UnityEngine.UI.Image>("Canvas/TapLeft").color.a < 1);
+        Assert.True(Get<Image>("Canvas/TapLeft").color.a < 1);
         Tap();
         Do("wait 1");
         Assert.Equal(1f, Time.timeScale);
