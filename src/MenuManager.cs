@@ -579,9 +579,9 @@ public class MenuManager : MonoBehaviour {
         _canvasTransform.transform.Find("Play Button").GetComponent<Button>().interactable = true;      // Подключение взаимодействия с меню
         _canvasTransform.transform.Find("Options Button").GetComponent<Button>().interactable = true;
         _canvasTransform.transform.Find("Shop Button").GetComponent<Button>().interactable = true;
-        // This hides the lock blocker only when the star total meets the requirement. A theme
-        // opened with coins was already cleared in BuyTheme.
-        if (_starsRequired[_currentThemeID] <= int.Parse(_canvasTransform.Find("Stars/Insert/amount").GetComponent<Text>().text))     // Деактивация блокировщика кликов, если достигнут количество звезд этой темы
+        // This hides the lock blocker when the star total meets the requirement or the theme was
+        // opened with coins.
+        if (_starsRequired[_currentThemeID] <= int.Parse(_canvasTransform.Find("Stars/Insert/amount").GetComponent<Text>().text) || PlayerPrefs.GetInt("Theme_" + _currentThemeID + "_Opened") == 1)     // Деактивация блокировщика кликов, если достигнут количество звезд этой темы или тема открыта
             _canvasTransform.Find("RaycastBlockerTheme").gameObject.SetActive(false);
     }
 

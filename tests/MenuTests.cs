@@ -160,6 +160,17 @@ public class MenuTests : GameTest
             PlayerPrefs.SetInt("Samurai_Level_" + i + "_Stars", 2);
         Load("MainMenu");
         Assert.False(Active("Canvas/ThemeRestriction"));
+
+        // A theme set whose first theme needs stars too: the arrow leads from it to a theme bought with coins.
+        PlayerPrefs.SetInt("ThemeID", 0);
+        PlayerPrefs.SetInt("Theme_1_Opened", 1);
+        EngineLoop.LoadScene("MainMenu");
+        GameObject.FindObjectsOfType<MenuManager>()[0]._starsRequired = new[] { 7, 7 };
+        Do("wait 2");
+        Assert.True(Active("Canvas/RaycastBlockerTheme"));
+        Do("click Canvas/ChangeEnvironment_Right", "wait 1.2");
+        Assert.False(Active("Canvas/ThemeRestriction"));
+        Assert.False(Active("Canvas/RaycastBlockerTheme"));
     }
 
     [Fact]
