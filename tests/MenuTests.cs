@@ -165,7 +165,7 @@ public class MenuTests : GameTest
         PlayerPrefs.SetInt("ThemeID", 0);
         PlayerPrefs.SetInt("Theme_1_Opened", 1);
         EngineLoop.LoadScene("MainMenu");
-        GameObject.FindObjectsOfType<MenuManager>()[0]._starsRequired = new[] { 7, 7 };
+        Get<MenuManager>("MenuManager")._starsRequired = new[] { 7, 7 };
         Do("wait 2");
         Assert.True(Active("Canvas/RaycastBlockerTheme"));
         Do("click Canvas/ChangeEnvironment_Right", "wait 1.2");
